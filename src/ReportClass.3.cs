@@ -1,0 +1,288 @@
+using System;
+using System.Xml;
+using System.Linq;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Drawing;
+using DocumentFormat.OpenXml.Drawing.Charts;
+
+namespace ReExporting
+{
+	public partial class ReportClass
+	{
+		
+static	string GetExcelColumnName(int columnNumber)
+{
+    string columnName = "";
+
+    while (columnNumber > 0)
+    {
+        int modulo = (columnNumber - 1) % 26;
+        // Bijective base 26 with no zero digit, so 1 is A, 26 is Z and 27 is AA. For 28, the
+        // remainder 1 gives B, and (28-1)/26 = 1 then gives A, so the result is "AB". Zero or a
+        // negative number returns an empty string.
+        columnName = Convert.ToChar(65 + modulo).ToString() + columnName;
+        columnNumber = (columnNumber - modulo) / 26;
+    }
+
+    return columnName;
+}
+
+static	DocumentFormat.OpenXml.Drawing.SchemeColorValues GetColor(int Number)
+{
+    DocumentFormat.OpenXml.Drawing.SchemeColorValues schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent1;
+
+    if (Number > 0)
+    {
+        // Cycles through 12 theme colours, so series 13 gets Accent1 again. Zero or a negative
+        // number also gives Accent1.
+        int modulename = (Number - 1) % 12 + 1;
+
+        if (modulename == 1) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent1;
+        if (modulename == 2) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent2;
+        if (modulename == 3) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent3;
+        if (modulename == 4) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent4;
+        if (modulename == 5) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent5;
+        if (modulename == 6) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent6;
+        if (modulename == 7) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Dark1;
+        if (modulename == 8) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Dark2;
+        if (modulename == 9) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Light1;
+        if (modulename == 10) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Light2;
+        if (modulename == 11) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Text1;
+        if (modulename == 12) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Text2;
+    }
+
+    return schemeValue;
+}
+
+static	MarkerStyleValues GetShape(int Number, int marker)
+{
+    MarkerStyleValues schemeValue = MarkerStyleValues.Auto;
+
+    // marker 0 always turns markers off, whatever the number. Otherwise a number of zero or less
+    // leaves Auto, and a positive number cycles through 9 shapes, so 10 gives Circle again.
+    if (marker == 0)
+    {
+        schemeValue = MarkerStyleValues.None;
+    }
+    else if (Number > 0)
+    {
+        int modulename = (Number - 1) % 9 + 1;
+
+        if (modulename == 1) schemeValue = MarkerStyleValues.Circle;
+        if (modulename == 2) schemeValue = MarkerStyleValues.Square;
+        if (modulename == 3) schemeValue = MarkerStyleValues.Triangle;
+        if (modulename == 4) schemeValue = MarkerStyleValues.Diamond;
+        if (modulename == 5) schemeValue = MarkerStyleValues.Plus;
+        if (modulename == 6) schemeValue = MarkerStyleValues.Star;
+        if (modulename == 7) schemeValue = MarkerStyleValues.X;
+        if (modulename == 8) schemeValue = MarkerStyleValues.Dash;
+        if (modulename == 9) schemeValue = MarkerStyleValues.Dot;
+    }
+
+    return schemeValue;
+}
+
+static	ScatterChartSeries GenerateScatterSeries(int i, int imarker, string sname, int nval, string[] valx, string[] valy)
+{
+    var scatterChartSeries1 = new ScatterChartSeries();
+    // i is 1-based and must be at least 1. Zero or less would wrap when cast to UInt32.
+    UInt32 sn = (UInt32)(i - 1);
+    var index1 = new Index() { Val = sn };
+    var order1 = new Order() { Val = sn };
+
+    SeriesText seriesText1 = new SeriesText();
+
+    StringReference stringReference1 = new StringReference();
+    Formula formula1 = new Formula();
+    // Series i uses sheet column 2i-1 for X and 2i for Y, with its name in row 5. For i = 2 the
+    // name cell is Page_1!$D$5.
+    string refname = GetExcelColumnName(2 * i);  
+    int irow = 5;
+    string trow = irow.ToString();
+    formula1.Text = "Page_1!$" + refname + "$" + trow;
+
+    StringCache stringCache1 = new StringCache();
+    PointCount pointCount1 = new PointCount() { Val = (UInt32Value)1U };
+
+    StringPoint stringPoint1 = new StringPoint() { Index = (UInt32Value)0U };
+    NumericValue numericValue1 = new NumericValue();
+    numericValue1.Text = sname;
+
+    stringPoint1.Append(numericValue1);
+
+    stringCache1.Append(pointCount1);
+    stringCache1.Append(stringPoint1);
+
+    stringReference1.Append(formula1);
+    stringReference1.Append(stringCache1);
+
+    seriesText1.Append(stringReference1);
+
+    XValues xValues1 = new XValues();
+
+    NumberReference numberReference1 = new NumberReference();
+    Formula formula2 = new Formula();
+    refname = GetExcelColumnName(2 * i - 1);
+    // Data runs from row 6 to row nval+5. For nval = 3 and i = 2, X is Page_1!$C$6:$C$8.
+    int lastrow = nval + irow;
+    // This must come after the name formula is built, because trow is reused for both data ranges.
+    irow++;
+    trow = irow.ToString();
+    string lrow = lastrow.ToString();
+    formula2.Text = "Page_1!$" + refname + "$" + trow + ":$" + refname + "$" + lrow;
+
+    // valx and valy need at least nval entries.
+    var numberingCache1 = GetNumberingCache(nval, valx);
+
+    numberReference1.Append(formula2);
+    numberReference1.Append(numberingCache1);
+
+    xValues1.Append(numberReference1);
+
+    YValues yValues1 = new YValues();
+
+    NumberReference numberReference2 = new NumberReference();
+    Formula formula3 = new Formula();
+    refname = GetExcelColumnName(2 * i);
+    formula3.Text = "Page_1!$" + refname + "$" + trow + ":$" + refname + "$" + lrow;
+
+    var numberingCache2 = GetNumberingCache(nval, valy);
+
+    numberReference2.Append(formula3);
+    numberReference2.Append(numberingCache2);
+
+    yValues1.Append(numberReference2);
+    Smooth smooth1 = new Smooth() { Val = false };
+
+    ScatterSerExtensionList scatterSerExtensionList1 = new ScatterSerExtensionList();
+
+    ScatterSerExtension scatterSerExtension1 = new ScatterSerExtension() { Uri = "{C3380CC4-5D6E-409C-BE32-E72D297353CC}" };
+    scatterSerExtension1.AddNamespaceDeclaration("c16", "http://schemas.microsoft.com/office/drawing/2014/chart");
+    // Every series gets the same uniqueId value.
+    var uniqueId1 = OpenXmlUnknownElement.CreateOpenXmlUnknownElement("<c16:uniqueId val=\"{00000000-BB16-4199-8178-C93308F4293E}\" xmlns:c16=\"http://schemas.microsoft.com/office/drawing/2014/chart\" />");
+
+    scatterSerExtension1.Append(uniqueId1);
+
+    scatterSerExtensionList1.Append(scatterSerExtension1);
+    // The chart schema fixes the child order: idx, order, tx, marker, xVal, yVal, smooth, extLst.
+    scatterChartSeries1.Append(index1);
+    scatterChartSeries1.Append(order1);
+    scatterChartSeries1.Append(seriesText1);
+    // A marker element is written only to switch markers off. Otherwise the chart's default
+    // applies.
+    if (imarker == 0)
+    {
+        Marker marker1 = new Marker();
+        Symbol symbol1 = new Symbol() { Val = MarkerStyleValues.None };
+
+        marker1.Append(symbol1);
+        scatterChartSeries1.Append(marker1);
+    }
+    scatterChartSeries1.Append(xValues1);
+    scatterChartSeries1.Append(yValues1);
+    scatterChartSeries1.Append(smooth1);
+    scatterChartSeries1.Append(scatterSerExtensionList1);
+
+
+    return scatterChartSeries1;
+}
+
+/// <summary>
+/// Appends to the cache the caller passes in, so that cache should be empty. Entries are copied
+/// without trimming.
+/// </summary>
+static	void GenerateScatterString(StringCache stringCache2, int nval, string[] valx)
+{
+    UInt32 npt = (UInt32)(nval);
+    PointCount pointCount2 = new PointCount() { Val = npt };
+    stringCache2.Append(pointCount2);
+
+    for (int ii = 0; ii < nval; ii++)
+    {
+        UInt32 npointi = (UInt32)ii;
+        StringPoint stringPoint2 = new StringPoint() { Index = npointi };
+
+        NumericValue numericValue2 = new NumericValue();
+
+        numericValue2.Text = valx[ii];
+
+        stringPoint2.Append(numericValue2);
+
+        stringCache2.Append(stringPoint2);
+    }
+}
+
+/// <summary>
+/// Trim throws on a null entry. A cached value is written for each point even though the formula
+/// also points at the sheet.
+/// </summary>
+static	NumberingCache GetNumberingCache(int nval, string[] vals)
+{
+    FormatCode formatCode1 = new FormatCode();
+    formatCode1.Text = "General";
+
+    NumberingCache numberingCache = new NumberingCache();
+    numberingCache.Append(formatCode1);
+
+    UInt32 npt = (UInt32)(nval);
+    PointCount pointCount2 = new PointCount() { Val = npt };
+    numberingCache.Append(pointCount2);
+
+    for (int ii = 0; ii < nval; ii++)
+    {
+        UInt32 npointi = (UInt32)ii;
+        NumericPoint stringPoint2 = new NumericPoint() { Index = npointi };
+
+        NumericValue numericValue2 = new NumericValue();
+        string val = vals[ii];
+        val = val.Trim();
+        numericValue2.Text = val;
+        stringPoint2.Append(numericValue2);
+        numberingCache.Append(stringPoint2);
+    }
+
+    return numberingCache;
+}
+
+/// <summary>
+/// Unlike GetNumberingCache, this adds no FormatCode. Because formatCode must come before ptCount
+/// in the schema, any format code has to be added before this is called.
+/// </summary>
+static	void GenerateScatterNumberString(NumberingCache numberingCache, int nval, string[] vals)
+{
+    UInt32 npt = (UInt32)(nval);
+    PointCount pointCount2 = new PointCount() { Val = npt };
+    numberingCache.Append(pointCount2);
+
+    for (int ii = 0; ii < nval; ii++)
+    {
+        UInt32 npointi = (UInt32)ii;
+        NumericPoint stringPoint2 = new NumericPoint() { Index = npointi };
+
+        NumericValue numericValue2 = new NumericValue();
+
+        numericValue2.Text = vals[ii];
+
+        stringPoint2.Append(numericValue2);
+
+        numberingCache.Append(stringPoint2);
+    }
+}
+
+// Sets the package properties for the document.
+static	void SetPackageProperties(OpenXmlPackage document)
+{
+    // Every export gets the same fixed author, revision and timestamps. RoundtripKind keeps the
+    // trailing Z, so the times stay UTC.
+    document.PackageProperties.Creator = "Report Author";
+    document.PackageProperties.Title = "";
+    document.PackageProperties.Subject = "";
+    document.PackageProperties.Keywords = "";
+    document.PackageProperties.Description = "";
+    document.PackageProperties.Revision = "1";
+    document.PackageProperties.Created = System.Xml.XmlConvert.ToDateTime("2025-06-18T15:21:00Z", System.Xml.XmlDateTimeSerializationMode.RoundtripKind);
+    document.PackageProperties.Modified = System.Xml.XmlConvert.ToDateTime("2025-06-18T15:23:00Z", System.Xml.XmlDateTimeSerializationMode.RoundtripKind);
+    document.PackageProperties.LastModifiedBy = "Report Author";
+}
+}}

@@ -1,0 +1,352 @@
+using System;
+using System.IO;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Wordprocessing;
+using DocumentFormat.OpenXml.Packaging;
+
+namespace ReExporting
+{
+    public partial class ReportClass
+    {
+        /// <summary>
+        /// Reads one table block: row count, column count, caption, header flag, first-column flag,
+        /// font size in points, one tag line, then nRows * nCols cell lines in row order. itable is
+        /// passed by ref so caption numbering carries over between tables.
+        /// </summary>
+        static void AddTable(StreamReader sr, Body body, ref int itable)
+        {
+            // Create an empty table.
+            Table table = new Table();
+
+            // Create a TableProperties object and specify its border information.
+            TableProperties tblProp = new TableProperties(
+                new TableStyle() { Val = "TableGrid" },
+                new TableWidth() { Width = "0", Type = TableWidthUnitValues.Auto },
+                new TableLook()
+                {
+                    Val = "04A0",
+                    FirstRow = true,
+                    LastRow = false,
+                    FirstColumn = true,
+                    LastColumn = false,
+                    NoHorizontalBand = false,
+                    NoVerticalBand = true
+                });
+
+            string line;
+            // Captions
+            line = sr.ReadLine();
+            // Int32.Parse throws FormatException on non-numeric text and ArgumentNullException if
+            // the reader has reached the end.
+            int nRows = Int32.Parse(line);
+            line = sr.ReadLine();
+            int nCols = Int32.Parse(line);
+            string caption = sr.ReadLine();
+            line = sr.ReadLine();
+            int boldHeader = Int32.Parse(line);
+            line = sr.ReadLine();
+            int boldCol1 = Int32.Parse(line);
+            line = sr.ReadLine();
+            int fSize = Int32.Parse(line);
+            // This line is read only so that the next ReadLine lands on the first cell.
+            sr.ReadLine(); // figcaption tag
+
+            // An empty caption line adds no caption, so itable is passed on only when there is
+            // caption text.
+            if (caption != "")
+            {
+                AddTableCaption(body, caption, ref itable);
+            }
+
+
+            // Integer division sets the width, in twentieths of a point, of each grid column. For
+            // example, 3 columns give 3116 each, 9348 in total, and nCols of 0 throws
+            // DivideByZeroException.
+            int iwidth = 9350 / nCols;
+            TableGrid grid = new TableGrid();
+            for (int i = 0; i < nCols; i++)
+            {
+                string swidth = iwidth.ToString();
+                var y = new GridColumn() { Width = swidth };
+                grid.Append(y);
+            }
+            // The table properties must come before the grid, and the grid before any row, so
+            // these appends run before the row loop.
+            table.Append(tblProp);
+            table.Append(grid);
+
+            for (int j = 0; j < nRows; j++)
+            {
+                TableRow tr = new TableRow { RsidTableRowMarkRevision = "0001124A", RsidTableRowAddition = "0001124A", RsidTableRowProperties = "0001124A", ParagraphId = "62701AD3", TextId = "77777777" };
+                for (int i = 0; i < nCols; i++)
+                {
+                    line = sr.ReadLine();
+                    TableCell tc = new TableCell();
+                    TableCellProperties tcp = new TableCellProperties(
+                        new TableCellWidth() { Width = "4675", Type = TableWidthUnitValues.Dxa });
+                    // if first row add Grey shading
+                    if (j == 0 && boldHeader == 1)
+                    {
+                        Shading shading = new Shading() { Val = ShadingPatternValues.Clear, Color = "auto", Fill = "D9D9D9" };
+                        tcp.Append(shading);
+                    }
+                    // Shading applies only when a flag is exactly 1. Any other value leaves those
+                    // cells unshaded.
+                    if (i == 0 && boldCol1 == 1)
+                    {
+                        Shading shading = new Shading() { Val = ShadingPatternValues.Clear, Color = "auto", Fill = "D9D9D9" };
+                        tcp.Append(shading);
+                    }
+
+                    Paragraph p = new Paragraph { RsidParagraphMarkRevision = "0001124A", RsidParagraphAddition = "0001124A", RsidParagraphProperties = "0001124A", RsidRunAdditionDefault = "0001124A", ParagraphId = "221D7D90", TextId = "77777777" };
+                    // paragraph properties for the font size
+                    ParagraphProperties pProperties = new ParagraphProperties();
+                    ParagraphMarkRunProperties markProps = new ParagraphMarkRunProperties();
+                    // Word font sizes are in half-points, so a size of 11 is written as "22".
+                    int dsize = fSize * 2;
+                    string sfsize = dsize.ToString();
+                    FontSize fontSize = new FontSize() { Val = sfsize };
+                    // The size is set on the paragraph mark as well as the run, so the cell's line
+                    // height follows the chosen size.
+                    markProps.Append(fontSize);
+                    pProperties.Append(markProps);
+                    Run run = new Run();
+                    RunProperties rsp2 = new RunProperties();
+                    FontSize fontSize2 = new FontSize() { Val = sfsize };
+                    rsp2.Append(fontSize2);
+                    Text text = new Text(line);
+                    run.Append(rsp2);
+                    run.Append(text);
+                    p.Append(pProperties);
+                    p.Append(run);
+                    // add tcp
+                    tc.Append(tcp);
+                    tc.Append(p);
+                    // add cell to table row
+                    tr.Append(tc);
+                }
+                // add row to table
+                table.Append(tr);
+            }
+            body.Append(table);
+
+        }
+
+        /// <summary>
+        /// Reads the same header layout as AddTable, but the caption line and the tag line are both
+        /// skipped.
+        /// </summary>
+        static void AddTable1(StreamReader sr, Body body)
+        {
+            // Create an empty table.
+            Table table1 = new Table();
+
+            // Create a TableProperties object and specify its border information.
+            TableProperties tblProp1 = new TableProperties(
+                new TableStyle() { Val = "TableGrid" },
+                new TableWidth() { Width = "0", Type = TableWidthUnitValues.Auto },
+                new TableLook()
+                {
+                    Val = "04A0",
+                    FirstRow = true,
+                    LastRow = false,
+                    FirstColumn = true,
+                    LastColumn = false,
+                    NoHorizontalBand = false,
+                    NoVerticalBand = true
+                });
+
+            // The grid always declares two columns of 4675, whatever nCols is.
+            TableGrid tgrid1 = new TableGrid();
+            GridColumn gcol11 = new GridColumn { Width = "4675" };
+            GridColumn gcol12 = new GridColumn { Width = "4675" };
+            tgrid1.Append(gcol11);
+            tgrid1.Append(gcol12);
+
+            table1.Append(tblProp1);
+            table1.Append(tgrid1);
+
+            string line;
+            // Captions
+            line = sr.ReadLine();
+            int nRows = Int32.Parse(line);
+            line = sr.ReadLine();
+            int nCols = Int32.Parse(line);
+            sr.ReadLine(); // figcaption tag
+            line = sr.ReadLine();
+            int boldHeader = Int32.Parse(line);
+            line = sr.ReadLine();
+            int boldCol1 = Int32.Parse(line);
+            line = sr.ReadLine();
+            int fSize = Int32.Parse(line);
+            sr.ReadLine(); // f-size tag
+            for (int j = 0; j < nRows; j++)
+            {
+                TableRow tr1 = new TableRow { RsidTableRowMarkRevision = "0001124A", RsidTableRowAddition = "0001124A", RsidTableRowProperties = "0001124A", ParagraphId = "62701AD3", TextId = "77777777" };
+                for (int i = 0; i < nCols; i++)
+                {
+                    line = sr.ReadLine();
+                    TableCell tc1 = new TableCell();
+                    TableCellProperties tcp1 = new TableCellProperties(
+                        new TableCellWidth() { Width = "4675", Type = TableWidthUnitValues.Dxa });
+                    // if first row add Grey shading
+                    if (j == 0 && boldHeader == 1)
+                    {
+                        Shading shading1 = new Shading() { Val = ShadingPatternValues.Clear, Color = "auto", Fill = "D9D9D9" };
+                        tcp1.Append(shading1);
+                    }
+                    if (i == 0 && boldCol1 == 1)
+                    {
+                        Shading shading1 = new Shading() { Val = ShadingPatternValues.Clear, Color = "auto", Fill = "D9D9D9" };
+                        tcp1.Append(shading1);
+                    }
+
+                    Paragraph p1 = new Paragraph { RsidParagraphMarkRevision = "0001124A", RsidParagraphAddition = "0001124A", RsidParagraphProperties = "0001124A", RsidRunAdditionDefault = "0001124A", ParagraphId = "221D7D90", TextId = "77777777" };
+                    Run run1 = new Run();
+                    Text text1 = new Text(line);
+
+                    run1.Append(text1);
+                    p1.Append(run1);
+                    tc1.Append(tcp1);
+                    tc1.Append(p1);
+
+                    tr1.Append(tc1);
+                }
+                table1.Append(tr1);
+
+            }
+            body.Append(table1);
+        }
+       
+        /// <summary>
+        /// Reads the same header layout as AddTable, but builds only plain cells with explicit
+        /// borders and no style.
+        /// </summary>
+        static void AddTable0(StreamReader sr, Body body)
+        {
+            Table table2 = new Table();
+
+            table2.AppendChild<TableProperties>(new TableProperties(
+                new TableBorders(
+                    new TopBorder
+                    {
+                        Val =
+                        new EnumValue<BorderValues>(BorderValues.Single),
+                        Size = 12
+                    },
+                    new BottomBorder
+                    {
+                        Val =
+                        new EnumValue<BorderValues>(BorderValues.Single),
+                        Size = 12
+                    },
+                    new LeftBorder
+                    {
+                        Val =
+                        new EnumValue<BorderValues>(BorderValues.Single),
+                        Size = 12
+                    },
+                    new RightBorder
+                    {
+                        Val =
+                        new EnumValue<BorderValues>(BorderValues.Single),
+                        Size = 12
+                    },
+                    new InsideHorizontalBorder
+                    {
+                        Val =
+                        new EnumValue<BorderValues>(BorderValues.Single),
+                        Size = 12
+                    },
+                    new InsideVerticalBorder
+                    {
+                        Val =
+                        new EnumValue<BorderValues>(BorderValues.Single),
+                        Size = 12
+                    }
+                    )
+                    ));
+
+            string line;
+
+            // Captions
+            line = sr.ReadLine();
+            int nRows = Int32.Parse(line);
+            line = sr.ReadLine();
+            int nCols = Int32.Parse(line);
+            // The header lines are consumed here so that the reader is positioned at the first
+            // cell.
+            sr.ReadLine(); // figcaption tag
+            line = sr.ReadLine();
+            int boldHeader = Int32.Parse(line);
+            line = sr.ReadLine();
+            int boldCol1 = Int32.Parse(line);
+            line = sr.ReadLine();
+            int fSize = Int32.Parse(line);
+            sr.ReadLine(); // f-size tag
+            for (int j = 0; j < nRows; j++)
+            {
+                TableRow tr = new TableRow();
+                for (int i = 0; i < nCols; i++)
+                {
+                    line = sr.ReadLine();
+                    TableCell tc = new TableCell();
+                    tc.Append(new Paragraph(new Run(new Text(line))));
+                    tr.Append(tc);
+                }
+                table2.Append(tr);
+            }
+            body.Append(table2);
+        }
+
+        private static void AddBmpImage(StreamReader sr, WordprocessingDocument wordprocessingDocument, ref int nfigs)
+        {
+            String fileName;
+            fileName = sr.ReadLine();
+  
+
+        }
+
+        private static void AddJpgImage(StreamReader sr, WordprocessingDocument wordprocessingDocument, ref int nfigs)
+        {
+            String fileName;
+            fileName = sr.ReadLine();
+   
+
+        }
+
+        /// <summary>
+        /// Reads two lines: the image file path, then its caption. The picture is placed before the
+        /// caption, and nfigs is passed by ref so figure numbering carries over.
+        /// </summary>
+        private static void AddPngImage(StreamReader sr, WordprocessingDocument wordprocessingDocument, ref int nfigs)
+        {
+            String fileName;
+            fileName = sr.ReadLine();
+            
+            
+                InsertAPicture(wordprocessingDocument, fileName);
+
+            String caption;
+            caption = sr.ReadLine();
+            AddFigureCaption(wordprocessingDocument.MainDocumentPart.Document.Body, caption, ref nfigs);
+        }
+
+        static void InsertAPicture(WordprocessingDocument wordprocessingDocument, string fileName)
+        {
+            MainDocumentPart mainPart = wordprocessingDocument.MainDocumentPart;
+
+            ImagePart imagePart = mainPart.AddImagePart(ImagePartType.Jpeg);
+
+            // FileMode.Open throws if the file does not exist. The using block closes the file
+            // once FeedData has copied it into the part.
+            using (FileStream stream = new FileStream(fileName, FileMode.Open))
+            {
+                imagePart.FeedData(stream);
+            }
+
+            // The relationship id links the drawing in the body to the image part just filled.
+            AddImageToBody(wordprocessingDocument, mainPart.GetIdOfPart(imagePart));
+        }
+    }
+}
