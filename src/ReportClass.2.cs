@@ -119,6 +119,30 @@ namespace ReExporting
             body.Append(paragraph281);
         }
 
+        // Generates OpenXML code for a table caption, "Table N - caption", where N is a SEQ Table
+        // field. Unlike a figure caption it adds no page break, as the table follows it.
+        private static void AddTableCaption(Body body, string caption,
+                                            ref int itable)
+        {
+            // Incremented before use, so the first caption shows 1. The value is only the cached
+            // result of the SEQ field; Word replaces it when fields are updated.
+            itable = itable + 1;
+
+            Paragraph paragraph = new Paragraph(
+                new ParagraphProperties(
+                    new ParagraphStyleId() { Val = "Caption" },
+                    new Justification() { Val = JustificationValues.Center }),
+                new Run(new Text("Table ") { Space = SpaceProcessingModeValues.Preserve }),
+                new Run(new FieldChar() { FieldCharType = FieldCharValues.Begin }),
+                new Run(new FieldCode(" SEQ Table \\* ARABIC ") { Space = SpaceProcessingModeValues.Preserve }),
+                new Run(new FieldChar() { FieldCharType = FieldCharValues.Separate }),
+                new Run(new RunProperties(new NoProof()), new Text(itable.ToString())),
+                new Run(new FieldChar() { FieldCharType = FieldCharValues.End }),
+                new Run(new Text(" - " + caption) { Space = SpaceProcessingModeValues.Preserve }));
+
+            body.Append(paragraph);
+        }
+
         // Creates plot frames 
         private static void AddPlotFrames(StreamReader sr, Body body, 
                                           ref int nplots, ref int imarks, 

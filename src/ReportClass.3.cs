@@ -5,6 +5,7 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Drawing;
 using DocumentFormat.OpenXml.Drawing.Charts;
+using Index = DocumentFormat.OpenXml.Drawing.Charts.Index;
 
 namespace ReExporting
 {
@@ -186,6 +187,95 @@ static	ScatterChartSeries GenerateScatterSeries(int i, int imarker, string sname
 
 
     return scatterChartSeries1;
+}
+
+// Fills a chart part with one scatter chart: a series per column, its X values from svalues
+// and its Y values from tvalues, a titled value axis for each, and a legend.
+static	void GenerateChartPart1Content(ChartPart chartPart1, int index, int imarks, int reversed,
+    string pltcaption, string captionX, string captionY, int ncols, int nrows,
+    string[] sname, int[] nrow, string[ , ] svalues, string[ , ] tvalues)
+{
+    UInt32 axisX = 1, axisY = 2;
+    ScatterChart scatterChart1 = new ScatterChart(
+        new ScatterStyle() { Val = ScatterStyleValues.LineMarker },
+        new VaryColors() { Val = false });
+
+    for (int i = 1; i <= ncols; i++)
+    {
+        string[] valx = new string[nrows];
+        string[] valy = new string[nrows];
+        for (int j = 0; j < nrows; j++)
+        {
+            valx[j] = svalues[i - 1, j];
+            valy[j] = tvalues[i - 1, j];
+        }
+        ScatterChartSeries series = GenerateScatterSeries(i, imarks, sname[i - 1], nrow[i - 1], valx, valy);
+
+        // The schema puts spPr, then marker, after tx and before xVal.
+        ChartShapeProperties shapeProperties = new ChartShapeProperties(
+            new Outline(new SolidFill(new SchemeColor() { Val = GetColor(i) })));
+        series.InsertAfter(shapeProperties, series.GetFirstChild<SeriesText>());
+        if (imarks != 0)
+        {
+            series.InsertAfter(new Marker(new Symbol() { Val = GetShape(i, imarks) }), shapeProperties);
+        }
+        scatterChart1.Append(series);
+    }
+    scatterChart1.Append(new AxisId() { Val = axisX });
+    scatterChart1.Append(new AxisId() { Val = axisY });
+
+    // When reversed is 1 the Y axis runs from top to bottom.
+    OrientationValues orientationY = reversed == 1 ? OrientationValues.MaxMin : OrientationValues.MinMax;
+
+    ChartSpace chartSpace1 = new ChartSpace(
+        new RoundedCorners() { Val = false },
+        new DocumentFormat.OpenXml.Drawing.Charts.Chart(
+            GenerateChartTitle(pltcaption),
+            new AutoTitleDeleted() { Val = false },
+            new PlotArea(
+                new Layout(),
+                scatterChart1,
+                GenerateValueAxis(axisX, axisY, OrientationValues.MinMax, AxisPositionValues.Bottom, captionX),
+                GenerateValueAxis(axisY, axisX, orientationY, AxisPositionValues.Left, captionY)),
+            new Legend(
+                new LegendPosition() { Val = LegendPositionValues.Right },
+                new Overlay() { Val = false }),
+            new PlotVisibleOnly() { Val = true },
+            // A column shorter than the others leaves blank cells in the chart's data table.
+            new DisplayBlanksAs() { Val = DisplayBlanksAsValues.Gap }),
+        // rId1 is the workbook link that GenerateChart adds, which the series formulas refer to.
+        new ExternalData(new AutoUpdate() { Val = false }) { Id = "rId1" });
+    chartSpace1.AddNamespaceDeclaration("c", "http://schemas.openxmlformats.org/drawingml/2006/chart");
+    chartSpace1.AddNamespaceDeclaration("a", "http://schemas.openxmlformats.org/drawingml/2006/main");
+    chartSpace1.AddNamespaceDeclaration("r", "http://schemas.openxmlformats.org/officeDocument/2006/relationships");
+
+    chartPart1.ChartSpace = chartSpace1;
+}
+
+static	ValueAxis GenerateValueAxis(UInt32 id, UInt32 crossId, OrientationValues orientation,
+    AxisPositionValues position, string caption)
+{
+    return new ValueAxis(
+        new AxisId() { Val = id },
+        new Scaling(new Orientation() { Val = orientation }),
+        new Delete() { Val = false },
+        new AxisPosition() { Val = position },
+        GenerateChartTitle(caption),
+        new NumberingFormat() { FormatCode = "General", SourceLinked = true },
+        new TickLabelPosition() { Val = TickLabelPositionValues.NextTo },
+        new CrossingAxis() { Val = crossId },
+        new Crosses() { Val = CrossesValues.AutoZero },
+        new CrossBetween() { Val = CrossBetweenValues.MidpointCategory });
+}
+
+static	Title GenerateChartTitle(string text)
+{
+    return new Title(
+        new ChartText(new RichText(
+            new BodyProperties(),
+            new ListStyle(),
+            new Paragraph(new Run(new Text(text))))),
+        new Overlay() { Val = false });
 }
 
 /// <summary>

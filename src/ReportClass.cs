@@ -1,13 +1,95 @@
 using System;
 using System.IO;
+using System.Linq;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using DocumentFormat.OpenXml.Packaging;
+using A = DocumentFormat.OpenXml.Drawing;
+using DW = DocumentFormat.OpenXml.Drawing.Wordprocessing;
+using PIC = DocumentFormat.OpenXml.Drawing.Pictures;
 
 namespace ReExporting
 {
     public partial class ReportClass
     {
+        public static int Main(string[] args)
+        {
+            if (args.Length < 2)
+            {
+                Console.Error.WriteLine("usage: ReExporting INPUT.txt OUTPUT.docx");
+                return 1;
+            }
+            Export(args[0], args[1]);
+            return 0;
+        }
+
+        /// <summary>
+        /// Writes the report text file at inputPath as a Word document at outputPath. A line that is
+        /// exactly a block tag hands the reader to that block's method; any other line is skipped.
+        /// The table, figure and plot counters carry over from block to block.
+        /// </summary>
+        public static void Export(string inputPath, string outputPath)
+        {
+            using (WordprocessingDocument wordprocessingDocument =
+                WordprocessingDocument.Create(outputPath, WordprocessingDocumentType.Document))
+            {
+                MainDocumentPart mainPart = wordprocessingDocument.AddMainDocumentPart();
+                mainPart.Document = new Document(new Body());
+                Body body = mainPart.Document.Body;
+
+                // The two style ids that the blocks name: "Caption" for captions, and "TableGrid"
+                // for tables with single borders.
+                StyleDefinitionsPart stylesPart = mainPart.AddNewPart<StyleDefinitionsPart>();
+                stylesPart.Styles = new Styles(
+                    new Style(new StyleName() { Val = "caption" })
+                    {
+                        Type = StyleValues.Paragraph,
+                        StyleId = "Caption"
+                    },
+                    new Style(
+                        new StyleName() { Val = "Table Grid" },
+                        new StyleTableProperties(new TableBorders(
+                            new TopBorder { Val = BorderValues.Single, Size = 4 },
+                            new LeftBorder { Val = BorderValues.Single, Size = 4 },
+                            new BottomBorder { Val = BorderValues.Single, Size = 4 },
+                            new RightBorder { Val = BorderValues.Single, Size = 4 },
+                            new InsideHorizontalBorder { Val = BorderValues.Single, Size = 4 },
+                            new InsideVerticalBorder { Val = BorderValues.Single, Size = 4 })))
+                    {
+                        Type = StyleValues.Table,
+                        StyleId = "TableGrid"
+                    });
+
+                SetPackageProperties(wordprocessingDocument);
+
+                int itable = 0, nfigs = 0, nplots = 0, imarks = 0;
+                using (StreamReader sr = new StreamReader(inputPath))
+                {
+                    string line;
+                    while ((line = sr.ReadLine()) != null)
+                    {
+                        if (line == "<table>") AddTable(sr, body, ref itable);
+                        else if (line == "<table1>") AddTable1(sr, body);
+                        else if (line == "<table0>") AddTable0(sr, body);
+                        else if (line == "<png>") AddPngImage(sr, wordprocessingDocument, ref nfigs);
+                        else if (line == "<jpg>") AddJpgImage(sr, wordprocessingDocument, ref nfigs);
+                        else if (line == "<bmp>") AddBmpImage(sr, wordprocessingDocument, ref nfigs);
+                        else if (line == "<plotframes>" || line == "<plots>")
+                        {
+                            if (line == "<plots>") AddPlots(sr, body, ref nplots, ref imarks);
+                            else AddPlotFrames(sr, body, ref nplots, ref imarks, ref nfigs);
+                            // The frame at index k points at the chart that AddPlot registers for
+                            // iplot = k + 1, so the plots are read from 1 on.
+                            for (int iplot = 1; iplot <= nplots; iplot++)
+                            {
+                                AddPlot(sr, mainPart, iplot, imarks, ref nfigs);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
         /// <summary>
         /// Reads one table block: row count, column count, caption, header flag, first-column flag,
         /// font size in points, one tag line, then nRows * nCols cell lines in row order. itable is
@@ -303,16 +385,22 @@ namespace ReExporting
         {
             String fileName;
             fileName = sr.ReadLine();
-  
+            InsertAPicture(wordprocessingDocument, fileName);
 
+            String caption;
+            caption = sr.ReadLine();
+            AddFigureCaption(wordprocessingDocument.MainDocumentPart.Document.Body, caption, ref nfigs);
         }
 
         private static void AddJpgImage(StreamReader sr, WordprocessingDocument wordprocessingDocument, ref int nfigs)
         {
             String fileName;
             fileName = sr.ReadLine();
-   
+            InsertAPicture(wordprocessingDocument, fileName);
 
+            String caption;
+            caption = sr.ReadLine();
+            AddFigureCaption(wordprocessingDocument.MainDocumentPart.Document.Body, caption, ref nfigs);
         }
 
         /// <summary>
@@ -347,6 +435,52 @@ namespace ReExporting
 
             // The relationship id links the drawing in the body to the image part just filled.
             AddImageToBody(wordprocessingDocument, mainPart.GetIdOfPart(imagePart));
+        }
+
+        /// <summary>
+        /// Appends a paragraph holding the image part relationshipId as an inline picture, stretched
+        /// to the chart frames' size (5943600 by 4312920 EMU).
+        /// </summary>
+        static void AddImageToBody(WordprocessingDocument wordDoc, string relationshipId)
+        {
+            Body body = wordDoc.MainDocumentPart.Document.Body;
+            long cx = 5943600L, cy = 4312920L;
+            // Every drawing adds one docPr, so one more than their count is an id that no earlier
+            // picture holds.
+            UInt32Value id = (UInt32)body.Descendants<DW.DocProperties>().Count() + 1;
+            string name = "Picture " + id.ToString();
+
+            Drawing drawing = new Drawing(
+                new DW.Inline(
+                    new DW.Extent() { Cx = cx, Cy = cy },
+                    new DW.EffectExtent() { LeftEdge = 0L, TopEdge = 0L, RightEdge = 0L, BottomEdge = 0L },
+                    new DW.DocProperties() { Id = id, Name = name },
+                    new DW.NonVisualGraphicFrameDrawingProperties(
+                        new A.GraphicFrameLocks() { NoChangeAspect = true }),
+                    new A.Graphic(
+                        new A.GraphicData(
+                            new PIC.Picture(
+                                new PIC.NonVisualPictureProperties(
+                                    new PIC.NonVisualDrawingProperties() { Id = 0U, Name = name },
+                                    new PIC.NonVisualPictureDrawingProperties()),
+                                new PIC.BlipFill(
+                                    new A.Blip() { Embed = relationshipId },
+                                    new A.Stretch(new A.FillRectangle())),
+                                new PIC.ShapeProperties(
+                                    new A.Transform2D(
+                                        new A.Offset() { X = 0L, Y = 0L },
+                                        new A.Extents() { Cx = cx, Cy = cy }),
+                                    new A.PresetGeometry(new A.AdjustValueList())
+                                    { Preset = A.ShapeTypeValues.Rectangle })))
+                        { Uri = "http://schemas.openxmlformats.org/drawingml/2006/picture" }))
+                {
+                    DistanceFromTop = 0U,
+                    DistanceFromBottom = 0U,
+                    DistanceFromLeft = 0U,
+                    DistanceFromRight = 0U
+                });
+
+            body.Append(new Paragraph(new Run(drawing)));
         }
     }
 }
