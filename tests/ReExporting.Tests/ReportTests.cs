@@ -9,9 +9,11 @@ using C = DocumentFormat.OpenXml.Drawing.Charts;
 using A = DocumentFormat.OpenXml.Drawing;
 using ReExporting;
 
-public class ReportTests
+public class ReportTests : IDisposable
 {
     readonly string dir = Directory.CreateTempSubdirectory("reexporting").FullName;
+
+    public void Dispose() => Directory.Delete(dir, true);
 
     // Writes the input lines to a file, runs the export and opens the .docx it wrote.
     WordprocessingDocument Export(params string[] lines)
