@@ -385,7 +385,7 @@ namespace ReExporting
         {
             String fileName;
             fileName = sr.ReadLine();
-            InsertAPicture(wordprocessingDocument, fileName);
+            InsertAPicture(wordprocessingDocument, fileName, ImagePartType.Bmp);
 
             String caption;
             caption = sr.ReadLine();
@@ -396,7 +396,7 @@ namespace ReExporting
         {
             String fileName;
             fileName = sr.ReadLine();
-            InsertAPicture(wordprocessingDocument, fileName);
+            InsertAPicture(wordprocessingDocument, fileName, ImagePartType.Jpeg);
 
             String caption;
             caption = sr.ReadLine();
@@ -413,18 +413,18 @@ namespace ReExporting
             fileName = sr.ReadLine();
             
             
-                InsertAPicture(wordprocessingDocument, fileName);
+                InsertAPicture(wordprocessingDocument, fileName, ImagePartType.Png);
 
             String caption;
             caption = sr.ReadLine();
             AddFigureCaption(wordprocessingDocument.MainDocumentPart.Document.Body, caption, ref nfigs);
         }
 
-        static void InsertAPicture(WordprocessingDocument wordprocessingDocument, string fileName)
+        static void InsertAPicture(WordprocessingDocument wordprocessingDocument, string fileName, ImagePartType imagePartType)
         {
             MainDocumentPart mainPart = wordprocessingDocument.MainDocumentPart;
 
-            ImagePart imagePart = mainPart.AddImagePart(ImagePartType.Jpeg);
+            ImagePart imagePart = mainPart.AddImagePart(imagePartType);
 
             // FileMode.Open throws if the file does not exist. The using block closes the file
             // once FeedData has copied it into the part.
