@@ -14,7 +14,7 @@ namespace ReExporting
         private static void AddFigureCaption(Body body, string caption, 
                                              ref int nfigs)
         {
-            Paragraph paragraph280 = new Paragraph()
+            Paragraph captionParagraph = new Paragraph()
                 {
                     RsidParagraphAddition = "00F73661", RsidParagraphProperties
                         = "00F73661", RsidRunAdditionDefault = "00F73661",
@@ -22,86 +22,86 @@ namespace ReExporting
                     TextId = "46E0D3C1"
                 };
 
-            ParagraphProperties paragraphProperties57 = 
+            ParagraphProperties paragraphProperties = 
                 new ParagraphProperties();
-            ParagraphStyleId paragraphStyleId57 = new ParagraphStyleId()
+            ParagraphStyleId paragraphStyleId = new ParagraphStyleId()
                 { Val = "Caption" };
-            Justification justification19 = 
+            Justification justification = 
                 new Justification() { Val = JustificationValues.Center };
 
-            paragraphProperties57.Append(paragraphStyleId57);
-            paragraphProperties57.Append(justification19);
+            paragraphProperties.Append(paragraphStyleId);
+            paragraphProperties.Append(justification);
 
-            Run run313 = new Run();
+            Run labelRun = new Run();
             // Preserve keeps the trailing space of "Figure ", which would otherwise be dropped in
             // XML.
-            Text text345 = new Text() { Space = SpaceProcessingModeValues.
+            Text labelText = new Text() { Space = SpaceProcessingModeValues.
                 Preserve };
-            text345.Text = "Figure ";
+            labelText.Text = "Figure ";
 
-            run313.Append(text345);
+            labelRun.Append(labelText);
 
-            Run run314 = new Run();
-            FieldChar fieldChar30 = new FieldChar() { FieldCharType = 
+            Run beginRun = new Run();
+            FieldChar beginFieldChar = new FieldChar() { FieldCharType = 
                 FieldCharValues.Begin };
 
-            run314.Append(fieldChar30);
+            beginRun.Append(beginFieldChar);
 
-            Run run315 = new Run();
-            FieldCode fieldCode30 = new FieldCode() { Space = 
+            Run codeRun = new Run();
+            FieldCode fieldCode = new FieldCode() { Space = 
                 SpaceProcessingModeValues.Preserve };
-            fieldCode30.Text = " SEQ Figure \\* ARABIC ";
+            fieldCode.Text = " SEQ Figure \\* ARABIC ";
 
-            run315.Append(fieldCode30);
+            codeRun.Append(fieldCode);
 
-            Run run316 = new Run();
-            FieldChar fieldChar31 = new FieldChar() { FieldCharType = 
+            Run separateRun = new Run();
+            FieldChar separateFieldChar = new FieldChar() { FieldCharType = 
                 FieldCharValues.Separate };
 
-            run316.Append(fieldChar31);
+            separateRun.Append(separateFieldChar);
 
-            Run run317 = new Run();
+            Run numberRun = new Run();
 
-            RunProperties runProperties335 = new RunProperties();
-            NoProof noProof99 = new NoProof();
+            RunProperties numberRunProperties = new RunProperties();
+            NoProof numberNoProof = new NoProof();
 
-            runProperties335.Append(noProof99);
-            Text text346 = new Text();
+            numberRunProperties.Append(numberNoProof);
+            Text numberText = new Text();
             // Incremented before use, so the first caption shows 1. The value is only the cached
             // result of the SEQ field; Word replaces it when fields are updated.
             nfigs = nfigs + 1;
-            text346.Text = nfigs.ToString();
+            numberText.Text = nfigs.ToString();
 
-            run317.Append(runProperties335);
-            run317.Append(text346);
+            numberRun.Append(numberRunProperties);
+            numberRun.Append(numberText);
 
-            Run run318 = new Run();
-            FieldChar fieldChar32 = new FieldChar() { FieldCharType = 
+            Run endRun = new Run();
+            FieldChar endFieldChar = new FieldChar() { FieldCharType = 
                 FieldCharValues.End };
 
-            run318.Append(fieldChar32);
+            endRun.Append(endFieldChar);
 
-            Run run319 = new Run();
-            Text text347 = new Text() { Space = SpaceProcessingModeValues.
+            Run captionRun = new Run();
+            Text captionText = new Text() { Space = SpaceProcessingModeValues.
                 Preserve };
-            text347.Text = " - " + caption;
+            captionText.Text = " - " + caption;
 
-            run319.Append(text347);
+            captionRun.Append(captionText);
 
             // Run order is Begin, code, Separate, result, End. Reordering the runs breaks the
             // field.
-            paragraph280.Append(paragraphProperties57);
-            paragraph280.Append(run313);
-            paragraph280.Append(run314);
-            paragraph280.Append(run315);
-            paragraph280.Append(run316);
-            paragraph280.Append(run317);
-            paragraph280.Append(run318);
-            paragraph280.Append(run319);
+            captionParagraph.Append(paragraphProperties);
+            captionParagraph.Append(labelRun);
+            captionParagraph.Append(beginRun);
+            captionParagraph.Append(codeRun);
+            captionParagraph.Append(separateRun);
+            captionParagraph.Append(numberRun);
+            captionParagraph.Append(endRun);
+            captionParagraph.Append(captionRun);
 
             // A separate paragraph holding only a page break, so each captioned chart ends its
             // page.
-            Paragraph paragraph281 = new Paragraph()
+            Paragraph breakParagraph = new Paragraph()
             {
                 RsidParagraphAddition = "00F73661",
                 RsidRunAdditionDefault = "00F73661",
@@ -109,14 +109,14 @@ namespace ReExporting
                 TextId = "77777777"
             };
 
-            Run run320 = new Run();
-            Break break28 = new Break() { Type = BreakValues.Page };
+            Run breakRun = new Run();
+            Break pageBreak = new Break() { Type = BreakValues.Page };
 
-            run320.Append(break28);
-            paragraph281.Append(run320);
+            breakRun.Append(pageBreak);
+            breakParagraph.Append(breakRun);
 
-            body.Append(paragraph280);
-            body.Append(paragraph281);
+            body.Append(captionParagraph);
+            body.Append(breakParagraph);
         }
 
         // Generates OpenXML code for a table caption, "Table N - caption", where N is a SEQ Table
@@ -200,25 +200,25 @@ namespace ReExporting
             }
         }
 
-        private static void GenerateChartFrame(Body body1, string scode, 
+        private static void GenerateChartFrame(Body body, string scode, 
                                                int number)
         {
-            Paragraph paragraph276 = new Paragraph()
+            Paragraph paragraph = new Paragraph()
             {
                 RsidParagraphAddition = "006D0CAF",
                 RsidRunAdditionDefault = "00ED3AAB",
                 ParagraphId = "143738C1",
                 TextId = "48831E94"
             };
-            Run run308 = new Run();
-            RunProperties runProperties326 = new RunProperties();
-            NoProof noProof97 = new NoProof();
+            Run run = new Run();
+            RunProperties runProperties = new RunProperties();
+            NoProof noProof = new NoProof();
 
-            runProperties326.Append(noProof97);
+            runProperties.Append(noProof);
 
-            Drawing drawing7 = new Drawing();
+            Drawing drawing = new Drawing();
 
-            DW.Inline inline7 = new DW.Inline()
+            DW.Inline inline = new DW.Inline()
             {
                 DistanceFromTop = (UInt32Value)0U,
                 DistanceFromBottom = (UInt32Value)0U,
@@ -229,60 +229,60 @@ namespace ReExporting
             };
             // Sizes are in EMU (914400 per inch): 5943600 is 6.5 in wide, and 4312920 is about
             // 4.72 in high.
-            DW.Extent extent7 = new DW.Extent()
+            DW.Extent extent = new DW.Extent()
             {
                 Cx = 5943600L,
                 Cy = 4312920L
             };
-            DW.EffectExtent effectExtent7 = new DW.EffectExtent()
+            DW.EffectExtent effectExtent = new DW.EffectExtent()
             {
                 LeftEdge = 0L,
                 TopEdge = 0L,
                 RightEdge = 0L,
                 BottomEdge = 11430L
             };
-            string fremame = "Chart " + number.ToString();
-            DW.DocProperties docProperties7 = new DW.DocProperties()
+            string frameName = "Chart " + number.ToString();
+            DW.DocProperties docProperties = new DW.DocProperties()
             {
                 Id = (UInt32Value)475386328U,
-                Name = fremame
+                Name = frameName
             };
 
             A.NonVisualDrawingPropertiesExtensionList
-                nonVisualDrawingPropertiesExtensionList7 =
+                nonVisualDrawingPropertiesExtensionList =
                 new A.NonVisualDrawingPropertiesExtensionList();
-            nonVisualDrawingPropertiesExtensionList7.AddNamespaceDeclaration(
+            nonVisualDrawingPropertiesExtensionList.AddNamespaceDeclaration(
                 "a", "http://schemas.openxmlformats.org/drawingml/2006/main");
 
             A.NonVisualDrawingPropertiesExtension
-                nonVisualDrawingPropertiesExtension7 =
+                nonVisualDrawingPropertiesExtension =
                 new A.NonVisualDrawingPropertiesExtension()
             {
                 Uri = "{FF2B5EF4-FFF2-40B4-BE49-F238E27FC236}"
             };
 
-            OpenXmlUnknownElement openXmlUnknownElement7 =
+            OpenXmlUnknownElement creationId =
                 OpenXmlUnknownElement.CreateOpenXmlUnknownElement(
                     "<a16:creationId xmlns:a16=\"http://schemas.microsoft.com/"
                     + "office/drawing/2014/main\" "
                     + "id=\"{EF9DEBE0-E111-054E-2D58-959E43F5464C}\" />");
 
-            nonVisualDrawingPropertiesExtension7.Append(
-                openXmlUnknownElement7);
-            nonVisualDrawingPropertiesExtensionList7.Append(
-                nonVisualDrawingPropertiesExtension7);
-            docProperties7.Append(nonVisualDrawingPropertiesExtensionList7);
+            nonVisualDrawingPropertiesExtension.Append(
+                creationId);
+            nonVisualDrawingPropertiesExtensionList.Append(
+                nonVisualDrawingPropertiesExtension);
+            docProperties.Append(nonVisualDrawingPropertiesExtensionList);
 
             DW.NonVisualGraphicFrameDrawingProperties
-                nonVisualGraphicFrameDrawingProperties7 =
+                nonVisualGraphicFrameDrawingProperties =
                 new DW.NonVisualGraphicFrameDrawingProperties();
 
-            global::DocumentFormat.OpenXml.Drawing.Graphic graphic7 = 
+            global::DocumentFormat.OpenXml.Drawing.Graphic graphic = 
                 new global::DocumentFormat.OpenXml.Drawing.Graphic();
-            graphic7.AddNamespaceDeclaration("a", 
+            graphic.AddNamespaceDeclaration("a", 
                 "http://schemas.openxmlformats.org/drawingml/2006/main");
 
-            A.GraphicData graphicData7 = new A.GraphicData()
+            A.GraphicData graphicData = new A.GraphicData()
             {
                 Uri =
                     "http://schemas.openxmlformats.org/drawingml/2006/chart"
@@ -290,38 +290,38 @@ namespace ReExporting
 
             // Must name a relationship on the main document part that leads to a ChartPart.
             // Otherwise the frame has no chart to show.
-            ChartReference chartReference7 = new ChartReference()
+            ChartReference chartReference = new ChartReference()
             {
                 Id = scode
             };
             // Prefixes are declared on the element itself, so it serializes as c:chart with an
             // r:id attribute.
-            chartReference7.AddNamespaceDeclaration("c",
+            chartReference.AddNamespaceDeclaration("c",
                 "http://schemas.openxmlformats.org/drawingml/2006/chart");
-            chartReference7.AddNamespaceDeclaration("r",
+            chartReference.AddNamespaceDeclaration("r",
                 "http://schemas.openxmlformats.org/officeDocument/2006/"
                     + "relationships");
 
-            graphicData7.Append(chartReference7);
-            graphic7.Append(graphicData7);
-            inline7.Append(extent7);
-            inline7.Append(effectExtent7);
-            inline7.Append(docProperties7);
-            inline7.Append(nonVisualGraphicFrameDrawingProperties7);
-            inline7.Append(graphic7);
-            drawing7.Append(inline7);
+            graphicData.Append(chartReference);
+            graphic.Append(graphicData);
+            inline.Append(extent);
+            inline.Append(effectExtent);
+            inline.Append(docProperties);
+            inline.Append(nonVisualGraphicFrameDrawingProperties);
+            inline.Append(graphic);
+            drawing.Append(inline);
 
-            run308.Append(runProperties326);
-            run308.Append(drawing7);
+            run.Append(runProperties);
+            run.Append(drawing);
 
-            paragraph276.Append(run308);
-            body1.Append(paragraph276);
+            paragraph.Append(run);
+            body.Append(paragraph);
         }
 
         // Assumes all plot data is 2-dimenssional.
         // Reads one plot and adds a chart for it
         private static void AddPlot(StreamReader sr, 
-            MainDocumentPart mainDocumentPart1, int iplot, int imarks, 
+            MainDocumentPart mainDocumentPart, int iplot, int imarks, 
             ref int nfigs)
         {
             // Plot layout: title, X caption, Y caption, reversed flag, column count, row capacity.
@@ -375,13 +375,13 @@ namespace ReExporting
               int k = iplot + 10;
              string scode = "rId" + k.ToString();
 
-             GenerateChart(mainDocumentPart1, scode, iplot, imarks, toptitle, 
+             GenerateChart(mainDocumentPart, scode, iplot, imarks, toptitle, 
                            captionX, captionY, reversed, ncols, nrows, sname, 
                            nrow, svalues, tvalues);
         }
 
         // Generates (2-D) chart from a given handler
-        private static void GenerateChart(MainDocumentPart mainDocumentPart1, 
+        private static void GenerateChart(MainDocumentPart mainDocumentPart, 
             string sId, int index, int imarks, string pltcaption, string captionX, 
             string captionY, int reversed, int ncols, int nrows,
             string[] sname, int[] nrow, 
@@ -390,17 +390,17 @@ namespace ReExporting
 
             // The id becomes the relationship id on the main document part, so it must be unique
             // there. A chart frame's ChartReference resolves the chart only through this id.
-            ChartPart chartPart1 = mainDocumentPart1.AddNewPart<
+            ChartPart chartPart = mainDocumentPart.AddNewPart<
                 ChartPart>(sId);
 
-            GenerateChartPart1Content(chartPart1, index, imarks, reversed, 
+            GenerateChartPartContent(chartPart, index, imarks, reversed, 
                 pltcaption, captionX, captionY, ncols, nrows, 
                 sname, nrow, 
                 svalues, tvalues);
 
             // This relationship id belongs to the chart part, not to the main part, so it cannot
             // clash with the rId10+ ids above.
-            chartPart1.AddExternalRelationship("http://schemas.openxmlformats.org/officeDocument/2006/relationships/oleObject", new System.Uri("Book2",
+            chartPart.AddExternalRelationship("http://schemas.openxmlformats.org/officeDocument/2006/relationships/oleObject", new System.Uri("Book2",
                 System.UriKind.Relative), "rId1");
         }
     }

@@ -191,12 +191,12 @@ static	ScatterChartSeries GenerateScatterSeries(int i, int imarker, string sname
 
 // Fills a chart part with one scatter chart: a series per column, its X values from svalues
 // and its Y values from tvalues, a titled value axis for each, and a legend.
-static	void GenerateChartPart1Content(ChartPart chartPart1, int index, int imarks, int reversed,
+static	void GenerateChartPartContent(ChartPart chartPart, int index, int imarks, int reversed,
     string pltcaption, string captionX, string captionY, int ncols, int nrows,
     string[] sname, int[] nrow, string[ , ] svalues, string[ , ] tvalues)
 {
     UInt32 axisX = 1, axisY = 2;
-    ScatterChart scatterChart1 = new ScatterChart(
+    ScatterChart scatterChart = new ScatterChart(
         new ScatterStyle() { Val = ScatterStyleValues.LineMarker },
         new VaryColors() { Val = false });
 
@@ -219,22 +219,22 @@ static	void GenerateChartPart1Content(ChartPart chartPart1, int index, int imark
         {
             series.InsertAfter(new Marker(new Symbol() { Val = GetShape(i, imarks) }), shapeProperties);
         }
-        scatterChart1.Append(series);
+        scatterChart.Append(series);
     }
-    scatterChart1.Append(new AxisId() { Val = axisX });
-    scatterChart1.Append(new AxisId() { Val = axisY });
+    scatterChart.Append(new AxisId() { Val = axisX });
+    scatterChart.Append(new AxisId() { Val = axisY });
 
     // When reversed is 1 the Y axis runs from top to bottom.
     OrientationValues orientationY = reversed == 1 ? OrientationValues.MaxMin : OrientationValues.MinMax;
 
-    ChartSpace chartSpace1 = new ChartSpace(
+    ChartSpace chartSpace = new ChartSpace(
         new RoundedCorners() { Val = false },
         new DocumentFormat.OpenXml.Drawing.Charts.Chart(
             GenerateChartTitle(pltcaption),
             new AutoTitleDeleted() { Val = false },
             new PlotArea(
                 new Layout(),
-                scatterChart1,
+                scatterChart,
                 GenerateValueAxis(axisX, axisY, OrientationValues.MinMax, AxisPositionValues.Bottom, captionX),
                 GenerateValueAxis(axisY, axisX, orientationY, AxisPositionValues.Left, captionY)),
             new Legend(
@@ -245,11 +245,11 @@ static	void GenerateChartPart1Content(ChartPart chartPart1, int index, int imark
             new DisplayBlanksAs() { Val = DisplayBlanksAsValues.Gap }),
         // rId1 is the workbook link that GenerateChart adds, which the series formulas refer to.
         new ExternalData(new AutoUpdate() { Val = false }) { Id = "rId1" });
-    chartSpace1.AddNamespaceDeclaration("c", "http://schemas.openxmlformats.org/drawingml/2006/chart");
-    chartSpace1.AddNamespaceDeclaration("a", "http://schemas.openxmlformats.org/drawingml/2006/main");
-    chartSpace1.AddNamespaceDeclaration("r", "http://schemas.openxmlformats.org/officeDocument/2006/relationships");
+    chartSpace.AddNamespaceDeclaration("c", "http://schemas.openxmlformats.org/drawingml/2006/chart");
+    chartSpace.AddNamespaceDeclaration("a", "http://schemas.openxmlformats.org/drawingml/2006/main");
+    chartSpace.AddNamespaceDeclaration("r", "http://schemas.openxmlformats.org/officeDocument/2006/relationships");
 
-    chartPart1.ChartSpace = chartSpace1;
+    chartPart.ChartSpace = chartSpace;
 }
 
 static	ValueAxis GenerateValueAxis(UInt32 id, UInt32 crossId, OrientationValues orientation,
