@@ -318,7 +318,7 @@ namespace ReExporting
             body.Append(paragraph);
         }
 
-        // Assumes all plot data is 2-dimenssional.
+        // Assumes all plot data is 2-dimensional.
         // Reads one plot and adds a chart for it
         private static void AddPlot(StreamReader sr, 
             MainDocumentPart mainDocumentPart, int iplot, int imarks, 
@@ -344,10 +344,10 @@ namespace ReExporting
             int[] nrow = new int[ncols];
             // Sized by the header's row capacity. A column whose own row count exceeds nrows
             // throws IndexOutOfRangeException. Cells past a shorter column's count stay null.
-            string[ , ] svalues = new string[ncols, nrows];
-            string[ , ] tvalues = new string[ncols, nrows];
-            double[, ] dvalues = new double[ncols, nrows];
-            double[, ] ddvalues = new double[ncols, nrows];
+            string[ , ] xvalues = new string[ncols, nrows];
+            string[ , ] yvalues = new string[ncols, nrows];
+            double[, ] dxvalues = new double[ncols, nrows];
+            double[, ] dyvalues = new double[ncols, nrows];
             for (int i = 0; i < ncols; i++)
             {
                 line = sr.ReadLine();
@@ -358,14 +358,14 @@ namespace ReExporting
                 for (int j = 0; j < nr; j++)
                 {
                     line = sr.ReadLine();
-                    svalues[i, j] = line;
+                    xvalues[i, j] = line;
                     // Parsing here makes a non-numeric or missing value line throw before any
                     // chart part is added. Both parses use the current culture's decimal
                     // separator, e.g. "1.5" fails where the separator is a comma.
-                    dvalues[i, j] = double.Parse(line);
+                    dxvalues[i, j] = double.Parse(line);
                     line = sr.ReadLine();
-                    tvalues[i, j] = line;
-                    ddvalues[i, j] = double.Parse(line);
+                    yvalues[i, j] = line;
+                    dyvalues[i, j] = double.Parse(line);
                 }
             }
 
@@ -377,15 +377,15 @@ namespace ReExporting
 
              GenerateChart(mainDocumentPart, scode, iplot, imarks, toptitle, 
                            captionX, captionY, reversed, ncols, nrows, sname, 
-                           nrow, svalues, tvalues);
+                           nrow, xvalues, yvalues);
         }
 
         // Generates (2-D) chart from a given handler
         private static void GenerateChart(MainDocumentPart mainDocumentPart, 
-            string sId, int index, int imarks, string pltcaption, string captionX, 
+            string sId, int index, int imarks, string toptitle, string captionX, 
             string captionY, int reversed, int ncols, int nrows,
             string[] sname, int[] nrow, 
-            string[ , ] svalues, string[ , ] tvalues)
+            string[ , ] xvalues, string[ , ] yvalues)
         {
 
             // The id becomes the relationship id on the main document part, so it must be unique
@@ -394,9 +394,9 @@ namespace ReExporting
                 ChartPart>(sId);
 
             GenerateChartPartContent(chartPart, index, imarks, reversed, 
-                pltcaption, captionX, captionY, ncols, nrows, 
+                toptitle, captionX, captionY, ncols, nrows, 
                 sname, nrow, 
-                svalues, tvalues);
+                xvalues, yvalues);
 
             // This relationship id belongs to the chart part, not to the main part, so it cannot
             // clash with the rId10+ ids above.

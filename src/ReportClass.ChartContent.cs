@@ -37,20 +37,20 @@ static	DocumentFormat.OpenXml.Drawing.SchemeColorValues GetColor(int Number)
     {
         // Cycles through 12 theme colours, so series 13 gets Accent1 again. Zero or a negative
         // number also gives Accent1.
-        int modulename = (Number - 1) % 12 + 1;
+        int colorNumber = (Number - 1) % 12 + 1;
 
-        if (modulename == 1) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent1;
-        if (modulename == 2) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent2;
-        if (modulename == 3) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent3;
-        if (modulename == 4) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent4;
-        if (modulename == 5) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent5;
-        if (modulename == 6) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent6;
-        if (modulename == 7) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Dark1;
-        if (modulename == 8) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Dark2;
-        if (modulename == 9) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Light1;
-        if (modulename == 10) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Light2;
-        if (modulename == 11) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Text1;
-        if (modulename == 12) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Text2;
+        if (colorNumber == 1) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent1;
+        if (colorNumber == 2) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent2;
+        if (colorNumber == 3) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent3;
+        if (colorNumber == 4) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent4;
+        if (colorNumber == 5) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent5;
+        if (colorNumber == 6) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent6;
+        if (colorNumber == 7) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Dark1;
+        if (colorNumber == 8) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Dark2;
+        if (colorNumber == 9) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Light1;
+        if (colorNumber == 10) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Light2;
+        if (colorNumber == 11) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Text1;
+        if (colorNumber == 12) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Text2;
     }
 
     return schemeValue;
@@ -58,30 +58,30 @@ static	DocumentFormat.OpenXml.Drawing.SchemeColorValues GetColor(int Number)
 
 static	MarkerStyleValues GetShape(int Number, int marker)
 {
-    MarkerStyleValues schemeValue = MarkerStyleValues.Auto;
+    MarkerStyleValues markerStyle = MarkerStyleValues.Auto;
 
     // marker 0 always turns markers off, whatever the number. Otherwise a number of zero or less
     // leaves Auto, and a positive number cycles through 9 shapes, so 10 gives Circle again.
     if (marker == 0)
     {
-        schemeValue = MarkerStyleValues.None;
+        markerStyle = MarkerStyleValues.None;
     }
     else if (Number > 0)
     {
-        int modulename = (Number - 1) % 9 + 1;
+        int shapeNumber = (Number - 1) % 9 + 1;
 
-        if (modulename == 1) schemeValue = MarkerStyleValues.Circle;
-        if (modulename == 2) schemeValue = MarkerStyleValues.Square;
-        if (modulename == 3) schemeValue = MarkerStyleValues.Triangle;
-        if (modulename == 4) schemeValue = MarkerStyleValues.Diamond;
-        if (modulename == 5) schemeValue = MarkerStyleValues.Plus;
-        if (modulename == 6) schemeValue = MarkerStyleValues.Star;
-        if (modulename == 7) schemeValue = MarkerStyleValues.X;
-        if (modulename == 8) schemeValue = MarkerStyleValues.Dash;
-        if (modulename == 9) schemeValue = MarkerStyleValues.Dot;
+        if (shapeNumber == 1) markerStyle = MarkerStyleValues.Circle;
+        if (shapeNumber == 2) markerStyle = MarkerStyleValues.Square;
+        if (shapeNumber == 3) markerStyle = MarkerStyleValues.Triangle;
+        if (shapeNumber == 4) markerStyle = MarkerStyleValues.Diamond;
+        if (shapeNumber == 5) markerStyle = MarkerStyleValues.Plus;
+        if (shapeNumber == 6) markerStyle = MarkerStyleValues.Star;
+        if (shapeNumber == 7) markerStyle = MarkerStyleValues.X;
+        if (shapeNumber == 8) markerStyle = MarkerStyleValues.Dash;
+        if (shapeNumber == 9) markerStyle = MarkerStyleValues.Dot;
     }
 
-    return schemeValue;
+    return markerStyle;
 }
 
 static	ScatterChartSeries GenerateScatterSeries(int i, int imarker, string sname, int nval, string[] valx, string[] valy)
@@ -189,11 +189,11 @@ static	ScatterChartSeries GenerateScatterSeries(int i, int imarker, string sname
     return scatterChartSeries1;
 }
 
-// Fills a chart part with one scatter chart: a series per column, its X values from svalues
-// and its Y values from tvalues, a titled value axis for each, and a legend.
+// Fills a chart part with one scatter chart: a series per column, its X values from xvalues
+// and its Y values from yvalues, a titled value axis for each, and a legend.
 static	void GenerateChartPartContent(ChartPart chartPart, int index, int imarks, int reversed,
-    string pltcaption, string captionX, string captionY, int ncols, int nrows,
-    string[] sname, int[] nrow, string[ , ] svalues, string[ , ] tvalues)
+    string toptitle, string captionX, string captionY, int ncols, int nrows,
+    string[] sname, int[] nrow, string[ , ] xvalues, string[ , ] yvalues)
 {
     UInt32 axisX = 1, axisY = 2;
     ScatterChart scatterChart = new ScatterChart(
@@ -206,8 +206,8 @@ static	void GenerateChartPartContent(ChartPart chartPart, int index, int imarks,
         string[] valy = new string[nrows];
         for (int j = 0; j < nrows; j++)
         {
-            valx[j] = svalues[i - 1, j];
-            valy[j] = tvalues[i - 1, j];
+            valx[j] = xvalues[i - 1, j];
+            valy[j] = yvalues[i - 1, j];
         }
         ScatterChartSeries series = GenerateScatterSeries(i, imarks, sname[i - 1], nrow[i - 1], valx, valy);
 
@@ -230,7 +230,7 @@ static	void GenerateChartPartContent(ChartPart chartPart, int index, int imarks,
     ChartSpace chartSpace = new ChartSpace(
         new RoundedCorners() { Val = false },
         new DocumentFormat.OpenXml.Drawing.Charts.Chart(
-            GenerateChartTitle(pltcaption),
+            GenerateChartTitle(toptitle),
             new AutoTitleDeleted() { Val = false },
             new PlotArea(
                 new Layout(),
@@ -282,24 +282,24 @@ static	Title GenerateChartTitle(string text)
 /// Appends to the cache the caller passes in, so that cache should be empty. Entries are copied
 /// without trimming.
 /// </summary>
-static	void GenerateScatterString(StringCache stringCache2, int nval, string[] valx)
+static	void GenerateScatterString(StringCache stringCache, int nval, string[] valx)
 {
     UInt32 npt = (UInt32)(nval);
-    PointCount pointCount2 = new PointCount() { Val = npt };
-    stringCache2.Append(pointCount2);
+    PointCount pointCount = new PointCount() { Val = npt };
+    stringCache.Append(pointCount);
 
     for (int ii = 0; ii < nval; ii++)
     {
         UInt32 npointi = (UInt32)ii;
-        StringPoint stringPoint2 = new StringPoint() { Index = npointi };
+        StringPoint stringPoint = new StringPoint() { Index = npointi };
 
-        NumericValue numericValue2 = new NumericValue();
+        NumericValue numericValue = new NumericValue();
 
-        numericValue2.Text = valx[ii];
+        numericValue.Text = valx[ii];
 
-        stringPoint2.Append(numericValue2);
+        stringPoint.Append(numericValue);
 
-        stringCache2.Append(stringPoint2);
+        stringCache.Append(stringPoint);
     }
 }
 
@@ -309,27 +309,27 @@ static	void GenerateScatterString(StringCache stringCache2, int nval, string[] v
 /// </summary>
 static	NumberingCache GetNumberingCache(int nval, string[] vals)
 {
-    FormatCode formatCode1 = new FormatCode();
-    formatCode1.Text = "General";
+    FormatCode formatCode = new FormatCode();
+    formatCode.Text = "General";
 
     NumberingCache numberingCache = new NumberingCache();
-    numberingCache.Append(formatCode1);
+    numberingCache.Append(formatCode);
 
     UInt32 npt = (UInt32)(nval);
-    PointCount pointCount2 = new PointCount() { Val = npt };
-    numberingCache.Append(pointCount2);
+    PointCount pointCount = new PointCount() { Val = npt };
+    numberingCache.Append(pointCount);
 
     for (int ii = 0; ii < nval; ii++)
     {
         UInt32 npointi = (UInt32)ii;
-        NumericPoint stringPoint2 = new NumericPoint() { Index = npointi };
+        NumericPoint numericPoint = new NumericPoint() { Index = npointi };
 
-        NumericValue numericValue2 = new NumericValue();
+        NumericValue numericValue = new NumericValue();
         string val = vals[ii];
         val = val.Trim();
-        numericValue2.Text = val;
-        stringPoint2.Append(numericValue2);
-        numberingCache.Append(stringPoint2);
+        numericValue.Text = val;
+        numericPoint.Append(numericValue);
+        numberingCache.Append(numericPoint);
     }
 
     return numberingCache;
@@ -342,21 +342,21 @@ static	NumberingCache GetNumberingCache(int nval, string[] vals)
 static	void GenerateScatterNumberString(NumberingCache numberingCache, int nval, string[] vals)
 {
     UInt32 npt = (UInt32)(nval);
-    PointCount pointCount2 = new PointCount() { Val = npt };
-    numberingCache.Append(pointCount2);
+    PointCount pointCount = new PointCount() { Val = npt };
+    numberingCache.Append(pointCount);
 
     for (int ii = 0; ii < nval; ii++)
     {
         UInt32 npointi = (UInt32)ii;
-        NumericPoint stringPoint2 = new NumericPoint() { Index = npointi };
+        NumericPoint numericPoint = new NumericPoint() { Index = npointi };
 
-        NumericValue numericValue2 = new NumericValue();
+        NumericValue numericValue = new NumericValue();
 
-        numericValue2.Text = vals[ii];
+        numericValue.Text = vals[ii];
 
-        stringPoint2.Append(numericValue2);
+        numericPoint.Append(numericValue);
 
-        numberingCache.Append(stringPoint2);
+        numberingCache.Append(numericPoint);
     }
 }
 
