@@ -220,10 +220,10 @@ namespace ReExporting
 
             DW.Inline inline = new DW.Inline()
             {
-                DistanceFromTop = (UInt32Value)0U,
-                DistanceFromBottom = (UInt32Value)0U,
-                DistanceFromLeft = (UInt32Value)0U,
-                DistanceFromRight = (UInt32Value)0U,
+                DistanceFromTop = 0U,
+                DistanceFromBottom = 0U,
+                DistanceFromLeft = 0U,
+                DistanceFromRight = 0U,
                 AnchorId = "6938F71E",
                 EditId = "011E23EB"
             };
@@ -244,7 +244,7 @@ namespace ReExporting
             string frameName = "Chart " + number.ToString();
             DW.DocProperties docProperties = new DW.DocProperties()
             {
-                Id = (UInt32Value)475386328U,
+                Id = 475386328U,
                 Name = frameName
             };
 
@@ -277,8 +277,7 @@ namespace ReExporting
                 nonVisualGraphicFrameDrawingProperties =
                 new DW.NonVisualGraphicFrameDrawingProperties();
 
-            global::DocumentFormat.OpenXml.Drawing.Graphic graphic = 
-                new global::DocumentFormat.OpenXml.Drawing.Graphic();
+            A.Graphic graphic = new A.Graphic();
             graphic.AddNamespaceDeclaration("a", 
                 "http://schemas.openxmlformats.org/drawingml/2006/main");
 

@@ -29,9 +29,9 @@ static	string GetExcelColumnName(int columnNumber)
     return columnName;
 }
 
-static	DocumentFormat.OpenXml.Drawing.SchemeColorValues GetColor(int Number)
+static	SchemeColorValues GetColor(int Number)
 {
-    DocumentFormat.OpenXml.Drawing.SchemeColorValues schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent1;
+    SchemeColorValues schemeValue = SchemeColorValues.Accent1;
 
     if (Number > 0)
     {
@@ -39,18 +39,18 @@ static	DocumentFormat.OpenXml.Drawing.SchemeColorValues GetColor(int Number)
         // number also gives Accent1.
         int colorNumber = (Number - 1) % 12 + 1;
 
-        if (colorNumber == 1) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent1;
-        if (colorNumber == 2) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent2;
-        if (colorNumber == 3) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent3;
-        if (colorNumber == 4) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent4;
-        if (colorNumber == 5) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent5;
-        if (colorNumber == 6) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Accent6;
-        if (colorNumber == 7) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Dark1;
-        if (colorNumber == 8) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Dark2;
-        if (colorNumber == 9) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Light1;
-        if (colorNumber == 10) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Light2;
-        if (colorNumber == 11) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Text1;
-        if (colorNumber == 12) schemeValue = DocumentFormat.OpenXml.Drawing.SchemeColorValues.Text2;
+        if (colorNumber == 1) schemeValue = SchemeColorValues.Accent1;
+        if (colorNumber == 2) schemeValue = SchemeColorValues.Accent2;
+        if (colorNumber == 3) schemeValue = SchemeColorValues.Accent3;
+        if (colorNumber == 4) schemeValue = SchemeColorValues.Accent4;
+        if (colorNumber == 5) schemeValue = SchemeColorValues.Accent5;
+        if (colorNumber == 6) schemeValue = SchemeColorValues.Accent6;
+        if (colorNumber == 7) schemeValue = SchemeColorValues.Dark1;
+        if (colorNumber == 8) schemeValue = SchemeColorValues.Dark2;
+        if (colorNumber == 9) schemeValue = SchemeColorValues.Light1;
+        if (colorNumber == 10) schemeValue = SchemeColorValues.Light2;
+        if (colorNumber == 11) schemeValue = SchemeColorValues.Text1;
+        if (colorNumber == 12) schemeValue = SchemeColorValues.Text2;
     }
 
     return schemeValue;
@@ -104,9 +104,9 @@ static	ScatterChartSeries GenerateScatterSeries(int i, int imarker, string sname
     formula1.Text = "Page_1!$" + refname + "$" + trow;
 
     StringCache stringCache1 = new StringCache();
-    PointCount pointCount1 = new PointCount() { Val = (UInt32Value)1U };
+    PointCount pointCount1 = new PointCount() { Val = 1U };
 
-    StringPoint stringPoint1 = new StringPoint() { Index = (UInt32Value)0U };
+    StringPoint stringPoint1 = new StringPoint() { Index = 0U };
     NumericValue numericValue1 = new NumericValue();
     numericValue1.Text = sname;
 
@@ -284,7 +284,7 @@ static	Title GenerateChartTitle(string text)
 /// </summary>
 static	void GenerateScatterString(StringCache stringCache, int nval, string[] valx)
 {
-    UInt32 npt = (UInt32)(nval);
+    UInt32 npt = (UInt32)nval;
     PointCount pointCount = new PointCount() { Val = npt };
     stringCache.Append(pointCount);
 
@@ -315,7 +315,7 @@ static	NumberingCache GetNumberingCache(int nval, string[] vals)
     NumberingCache numberingCache = new NumberingCache();
     numberingCache.Append(formatCode);
 
-    UInt32 npt = (UInt32)(nval);
+    UInt32 npt = (UInt32)nval;
     PointCount pointCount = new PointCount() { Val = npt };
     numberingCache.Append(pointCount);
 
@@ -341,7 +341,7 @@ static	NumberingCache GetNumberingCache(int nval, string[] vals)
 /// </summary>
 static	void GenerateScatterNumberString(NumberingCache numberingCache, int nval, string[] vals)
 {
-    UInt32 npt = (UInt32)(nval);
+    UInt32 npt = (UInt32)nval;
     PointCount pointCount = new PointCount() { Val = npt };
     numberingCache.Append(pointCount);
 
@@ -371,8 +371,8 @@ static	void SetPackageProperties(OpenXmlPackage document)
     document.PackageProperties.Keywords = "";
     document.PackageProperties.Description = "";
     document.PackageProperties.Revision = "1";
-    document.PackageProperties.Created = System.Xml.XmlConvert.ToDateTime("2025-06-18T15:21:00Z", System.Xml.XmlDateTimeSerializationMode.RoundtripKind);
-    document.PackageProperties.Modified = System.Xml.XmlConvert.ToDateTime("2025-06-18T15:23:00Z", System.Xml.XmlDateTimeSerializationMode.RoundtripKind);
+    document.PackageProperties.Created = XmlConvert.ToDateTime("2025-06-18T15:21:00Z", XmlDateTimeSerializationMode.RoundtripKind);
+    document.PackageProperties.Modified = XmlConvert.ToDateTime("2025-06-18T15:23:00Z", XmlDateTimeSerializationMode.RoundtripKind);
     document.PackageProperties.LastModifiedBy = "Report Author";
 }
 }}

@@ -312,38 +312,32 @@ namespace ReExporting
                 new TableBorders(
                     new TopBorder
                     {
-                        Val =
-                        new EnumValue<BorderValues>(BorderValues.Single),
+                        Val = BorderValues.Single,
                         Size = 12
                     },
                     new BottomBorder
                     {
-                        Val =
-                        new EnumValue<BorderValues>(BorderValues.Single),
+                        Val = BorderValues.Single,
                         Size = 12
                     },
                     new LeftBorder
                     {
-                        Val =
-                        new EnumValue<BorderValues>(BorderValues.Single),
+                        Val = BorderValues.Single,
                         Size = 12
                     },
                     new RightBorder
                     {
-                        Val =
-                        new EnumValue<BorderValues>(BorderValues.Single),
+                        Val = BorderValues.Single,
                         Size = 12
                     },
                     new InsideHorizontalBorder
                     {
-                        Val =
-                        new EnumValue<BorderValues>(BorderValues.Single),
+                        Val = BorderValues.Single,
                         Size = 12
                     },
                     new InsideVerticalBorder
                     {
-                        Val =
-                        new EnumValue<BorderValues>(BorderValues.Single),
+                        Val = BorderValues.Single,
                         Size = 12
                     }
                     )
