@@ -165,13 +165,11 @@ namespace ReExporting
             {
                 // Must stay one above the offset used in AddPlot, so that frame iplot points at
                 // the chart part AddPlot registers for iplot + 1.
-                int i = iplot + 11;
-                string scode = "rId" + i.ToString();
+                string scode = "rId" + (iplot + 11);
                 // One caption line per plot is read right after the two header lines.
                 string pltcaption = sr.ReadLine();
                 GenerateChartFrame(body, scode, 1);
-                string caption = pltcaption;
-                AddFigureCaption(body, caption, ref nfigs);
+                AddFigureCaption(body, pltcaption, ref nfigs);
                 
             }
         }
@@ -194,8 +192,7 @@ namespace ReExporting
             {
                 // Same id rule as GenerateFrameCharts. Frames made here get no caption or page
                 // break.
-                int i = iplot + 11;
-                string scode = "rId" + i.ToString();
+                string scode = "rId" + (iplot + 11);
                 GenerateChartFrame(body, scode, 1);
             }
         }
@@ -241,11 +238,10 @@ namespace ReExporting
                 RightEdge = 0L,
                 BottomEdge = 11430L
             };
-            string frameName = "Chart " + number.ToString();
             DW.DocProperties docProperties = new DW.DocProperties()
             {
                 Id = 475386328U,
-                Name = frameName
+                Name = "Chart " + number.ToString()
             };
 
             A.NonVisualDrawingPropertiesExtensionList
@@ -327,12 +323,9 @@ namespace ReExporting
             // Then, for each column, come its name, its row count and that many pairs of value
             // lines.
             string line;
-            line = sr.ReadLine();
-            string toptitle = line;
-            line = sr.ReadLine();
-            string captionX = line;
-            line = sr.ReadLine();
-            string captionY = line;
+            string toptitle = sr.ReadLine();
+            string captionX = sr.ReadLine();
+            string captionY = sr.ReadLine();
             line = sr.ReadLine();
             int reversed = int.Parse(line);
             line = sr.ReadLine();
@@ -349,12 +342,10 @@ namespace ReExporting
             double[, ] dyvalues = new double[ncols, nrows];
             for (int i = 0; i < ncols; i++)
             {
-                line = sr.ReadLine();
-                sname[i] = line;
+                sname[i] = sr.ReadLine();
                 line = sr.ReadLine();
                 nrow[i] = int.Parse(line);
-                int nr = nrow[i];
-                for (int j = 0; j < nr; j++)
+                for (int j = 0; j < nrow[i]; j++)
                 {
                     line = sr.ReadLine();
                     xvalues[i, j] = line;
@@ -368,11 +359,10 @@ namespace ReExporting
                 }
             }
 
-              // Chart parts are registered as "rId" + (iplot + 10), but frames reference "rId" +
-              // (frame index + 11). The frame at index 0 (rId11) therefore finds the chart added
-              // with iplot = 1. Both offsets must change together.
-              int k = iplot + 10;
-             string scode = "rId" + k.ToString();
+            // Chart parts are registered as "rId" + (iplot + 10), but frames reference "rId" +
+            // (frame index + 11). The frame at index 0 (rId11) therefore finds the chart added
+            // with iplot = 1. Both offsets must change together.
+            string scode = "rId" + (iplot + 10);
 
              GenerateChart(mainDocumentPart, scode, iplot, imarks, toptitle, 
                            captionX, captionY, reversed, ncols, nrows, sname, 

@@ -284,14 +284,12 @@ static	Title GenerateChartTitle(string text)
 /// </summary>
 static	void GenerateScatterString(StringCache stringCache, int nval, string[] valx)
 {
-    UInt32 npt = (UInt32)nval;
-    PointCount pointCount = new PointCount() { Val = npt };
+    PointCount pointCount = new PointCount() { Val = (UInt32)nval };
     stringCache.Append(pointCount);
 
     for (int ii = 0; ii < nval; ii++)
     {
-        UInt32 npointi = (UInt32)ii;
-        StringPoint stringPoint = new StringPoint() { Index = npointi };
+        StringPoint stringPoint = new StringPoint() { Index = (UInt32)ii };
 
         NumericValue numericValue = new NumericValue();
 
@@ -315,19 +313,15 @@ static	NumberingCache GetNumberingCache(int nval, string[] vals)
     NumberingCache numberingCache = new NumberingCache();
     numberingCache.Append(formatCode);
 
-    UInt32 npt = (UInt32)nval;
-    PointCount pointCount = new PointCount() { Val = npt };
+    PointCount pointCount = new PointCount() { Val = (UInt32)nval };
     numberingCache.Append(pointCount);
 
     for (int ii = 0; ii < nval; ii++)
     {
-        UInt32 npointi = (UInt32)ii;
-        NumericPoint numericPoint = new NumericPoint() { Index = npointi };
+        NumericPoint numericPoint = new NumericPoint() { Index = (UInt32)ii };
 
         NumericValue numericValue = new NumericValue();
-        string val = vals[ii];
-        val = val.Trim();
-        numericValue.Text = val;
+        numericValue.Text = vals[ii].Trim();
         numericPoint.Append(numericValue);
         numberingCache.Append(numericPoint);
     }
@@ -341,14 +335,12 @@ static	NumberingCache GetNumberingCache(int nval, string[] vals)
 /// </summary>
 static	void GenerateScatterNumberString(NumberingCache numberingCache, int nval, string[] vals)
 {
-    UInt32 npt = (UInt32)nval;
-    PointCount pointCount = new PointCount() { Val = npt };
+    PointCount pointCount = new PointCount() { Val = (UInt32)nval };
     numberingCache.Append(pointCount);
 
     for (int ii = 0; ii < nval; ii++)
     {
-        UInt32 npointi = (UInt32)ii;
-        NumericPoint numericPoint = new NumericPoint() { Index = npointi };
+        NumericPoint numericPoint = new NumericPoint() { Index = (UInt32)ii };
 
         NumericValue numericValue = new NumericValue();
 

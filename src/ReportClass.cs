@@ -148,9 +148,7 @@ namespace ReExporting
             TableGrid grid = new TableGrid();
             for (int i = 0; i < nCols; i++)
             {
-                string swidth = iwidth.ToString();
-                var y = new GridColumn() { Width = swidth };
-                grid.Append(y);
+                grid.Append(new GridColumn() { Width = iwidth.ToString() });
             }
             // The table properties must come before the grid, and the grid before any row, so
             // these appends run before the row loop.
@@ -185,8 +183,7 @@ namespace ReExporting
                     ParagraphProperties pProperties = new ParagraphProperties();
                     ParagraphMarkRunProperties markProps = new ParagraphMarkRunProperties();
                     // Word font sizes are in half-points, so a size of 11 is written as "22".
-                    int dsize = fSize * 2;
-                    string sfsize = dsize.ToString();
+                    string sfsize = (fSize * 2).ToString();
                     FontSize fontSize = new FontSize() { Val = sfsize };
                     // The size is set on the paragraph mark as well as the run, so the cell's line
                     // height follows the chosen size.
