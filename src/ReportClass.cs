@@ -190,11 +190,11 @@ namespace ReExporting
                     markProps.Append(fontSize);
                     pProperties.Append(markProps);
                     Run run = new Run();
-                    RunProperties rsp2 = new RunProperties();
+                    RunProperties runProperties = new RunProperties();
                     FontSize fontSize2 = new FontSize() { Val = sfsize };
-                    rsp2.Append(fontSize2);
+                    runProperties.Append(fontSize2);
                     Text text = new Text(line);
-                    run.Append(rsp2);
+                    run.Append(runProperties);
                     run.Append(text);
                     p.Append(pProperties);
                     p.Append(run);
@@ -303,9 +303,9 @@ namespace ReExporting
         /// </summary>
         static void AddTable0(StreamReader sr, Body body)
         {
-            Table table2 = new Table();
+            Table table0 = new Table();
 
-            table2.AppendChild<TableProperties>(new TableProperties(
+            table0.AppendChild<TableProperties>(new TableProperties(
                 new TableBorders(
                     new TopBorder
                     {
@@ -367,9 +367,9 @@ namespace ReExporting
                     tc.Append(new Paragraph(new Run(new Text(line))));
                     tr.Append(tc);
                 }
-                table2.Append(tr);
+                table0.Append(tr);
             }
-            body.Append(table2);
+            body.Append(table0);
         }
 
         private static void AddBmpImage(StreamReader sr, WordprocessingDocument wordprocessingDocument, ref int nfigs)
